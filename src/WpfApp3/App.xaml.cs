@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace WpfApp3
+{
+    public partial class App : Application
+    {
+    }
+
+}
