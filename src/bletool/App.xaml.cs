@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace WpfApp3
+namespace bletool
 {
     public partial class App : Application
     {
