@@ -55,7 +55,6 @@ namespace bletool
 
                 //Pair Device
                 await Application.Current.Dispatcher.Invoke(() => PairDevice(device));
-                ExitApplication(1);
             }
             catch (Exception ex)
             {
