@@ -46,7 +46,10 @@ namespace bletool
         {
             // Element 0 is the program path, so the address is element 1.
             string[] args = Environment.GetCommandLineArgs();
-            CheckInputArgument(args);
+            if (!CheckInputArgument(args))
+            {
+                return;
+            }
             ulong bluetoothAddress = ConvertToBluetoothAddress(args[1]);
             try
             {
@@ -63,12 +66,14 @@ namespace bletool
             }
         }
 
-        private void CheckInputArgument(string[] args)
+        private bool CheckInputArgument(string[] args)
         {
             if (args.Length < 2)
             {
                 ExitApplication(1);
+                return false;
             }
+            return true;
         }
 
         private async Task<BluetoothLEDevice> GetBluetoothLeDevice(ulong bluetoothAddress)
